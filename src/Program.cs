@@ -125,7 +125,7 @@ namespace dispensa
             //Validacion de comando inexistente
             while (camino2 <= comandos)
             {
-                if (motivo == linea[camino2]) break;
+                if (motivo == linea[camino2] || motivo == var_codAl + "a") break;
                 if (camino2 == comandos)
                 {
                     Console.WriteLine("Comando inexistente");
@@ -168,8 +168,8 @@ namespace dispensa
                 texto = contadorTarjetas.leeArchivo("log " + dateformato + ".txt");
                 System.IO.File.AppendAllText(arclog, date + " " + time + " Consulta:" + motivo + " " + '\r');
 
-                int count1 = System.Text.RegularExpressions.Regex.Matches(texto, var_mensaje[29]).Count;
-                int count2 = System.Text.RegularExpressions.Regex.Matches(texto, var_mensaje[3]).Count;
+                int count1 = System.Text.RegularExpressions.Regex.Matches(texto, System.Text.RegularExpressions.Regex.Escape(var_mensaje[29])).Count;
+                int count2 = System.Text.RegularExpressions.Regex.Matches(texto, System.Text.RegularExpressions.Regex.Escape(var_mensaje[3])).Count;
 
 
                 if (count1 == count2)
@@ -469,9 +469,9 @@ namespace dispensa
                 y = y + 1;
                 x[y] = 0x31;
                 y = y + 1;
-                x[y] = 0xB3;
+                x[y] = 0x64;
                 y = y + 1;
-                x[y] = 0x69;
+                x[y] = 0xB9;
                 y = y + 1;
 
                 Console.WriteLine(y);

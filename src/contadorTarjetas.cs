@@ -46,7 +46,7 @@ namespace dispensa
                 ag = new StreamReader(arc); //lee archivo
                 string aux = ag.ReadLine();
                 
-                while (aux != "" && aux != null)
+                while (aux != null)
                 {
                     
 

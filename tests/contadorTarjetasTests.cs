@@ -6,7 +6,7 @@ namespace dispensa.Tests
 {
     public class contadorTarjetasTests
     {
-        //Cuenta las tarjetas entregadas y negadas de hoy en el log de la carpeta de trabajo
+        //Cuenta las tarjetas entregadas y negadas de hoy en el log de la carpeta de trabajo, aun tras una linea en blanco
         [Fact]
         public void CuentaEntregasYNegativasDelLogDeHoy()
         {
@@ -22,6 +22,7 @@ namespace dispensa.Tests
                 File.WriteAllText("log " + DateTime.Now.ToString("dd-MM-yy") + ".txt",
                     inicio + " Consulta:comando1\r" +
                     inicio + " RESPUESTA:PROCESO EXITOSO \r" +
+                    "\r" +
                     inicio + " RESPUESTA:NEGATIVA CODIGO N2202 \r" +
                     inicio + " RESPUESTA:PROCESO EXITOSO \r");
 
