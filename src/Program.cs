@@ -63,8 +63,8 @@ namespace dispensa
                 string aux = ag.ReadLine();    //Lee la primer linea
                 while (aux != "" && aux != null)
                 {
-                    int pos6 = aux.IndexOf("->");          //Cruza el lugar de todas las invertivas
-                    string aux2 = aux.Substring(pos6 + 2, aux.Length - pos6 - 2);   //Extrae todo de diagonal hacia delanto
+                    int posFlecha = aux.IndexOf("->");          //Cruza el lugar de todas las invertivas
+                    string aux2 = aux.Substring(posFlecha + 2, aux.Length - posFlecha - 2);   //Extrae todo de diagonal hacia delanto
                     linea[cont] = aux2.Trim();
                     cont++;
                     aux = ag.ReadLine();   //Lee la siguiente linea
@@ -102,8 +102,8 @@ namespace dispensa
                 int i = 1;
                 while (aux != "" && aux != null)
                 {
-                    int pos6 = aux.IndexOf("->");          //Cruza el lugar de todas las invertivas
-                    string aux2 = aux.Substring(pos6 + 2, aux.Length - pos6 - 2);   //Extrae todo de diagonal hacia delanto
+                    int posFlecha = aux.IndexOf("->");          //Cruza el lugar de todas las invertivas
+                    string aux2 = aux.Substring(posFlecha + 2, aux.Length - posFlecha - 2);   //Extrae todo de diagonal hacia delanto
                     var_mensaje[i] = aux2.Trim();       //Obtenemos el mensaje y lo removemos todos los espacios en los extremos
 
                     i++;
@@ -120,20 +120,20 @@ namespace dispensa
             //Validacion de comando 
             //***************************************
             comandos = 13;
-            int camino2=0;
+            int indice=0;
 
             //Validacion de comando inexistente
-            while (camino2 <= comandos)
+            while (indice <= comandos)
             {
-                if (motivo == linea[camino2] || motivo == var_codAl + "a") break;
-                if (camino2 == comandos)
+                if (motivo == linea[indice] || motivo == var_codAl + "a") break;
+                if (indice == comandos)
                 {
                     Console.WriteLine("Comando inexistente");
                     System.IO.File.AppendAllText(arclog, date + " " + time + " Comando inexistente" + '\r');
                     System.Environment.Exit (1);
                     
                 }
-                camino2++;
+                indice++;
             }
 
 
@@ -204,16 +204,16 @@ namespace dispensa
             cont = 0;
             if (com_entrada == 0)
             {
-                string[] stringArray; 
-                stringArray = SerialPort.GetPortNames();
+                string[] puertos; 
+                puertos = SerialPort.GetPortNames();
              
                 Console.WriteLine("Puertos encontrados:");
                 
-                foreach (string s3 in stringArray)
+                foreach (string puerto in puertos)
                 {
-                    Console.WriteLine(s3);
+                    Console.WriteLine(puerto);
                     
-                    com_entrada = long.Parse(s3.Replace("COM", ""));
+                    com_entrada = long.Parse(puerto.Replace("COM", ""));
                     
                     cont++;
                 }
