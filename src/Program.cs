@@ -165,7 +165,7 @@ namespace dispensa
             //**************************************
             if (motivo == var_comando_estadod) //Es el comando para contar las disminuciones
             {
-                texto = contadorTarjetas.leeArchivo("log " + dateformato + ".txt");
+                texto = contadorTarjetas.leeArchivo(arclog);
                 System.IO.File.AppendAllText(arclog, date + " " + time + " Consulta:" + motivo + " " + '\r');
 
                 int count1 = System.Text.RegularExpressions.Regex.Matches(texto, System.Text.RegularExpressions.Regex.Escape(var_mensaje[29])).Count;
@@ -204,8 +204,7 @@ namespace dispensa
             cont = 0;
             if (com_entrada == 0)
             {
-                string[] puertos; 
-                puertos = SerialPort.GetPortNames();
+                string[] puertos = SerialPort.GetPortNames();
              
                 Console.WriteLine("Puertos encontrados:");
                 
@@ -1127,7 +1126,7 @@ namespace dispensa
             busqueda = "B";
             Boolean found4 = respuesta.Contains(busqueda);
 
-            if (found2 && found3 != false && found4)
+            if (found2 && found3 && found4)
             {
                 int index;
                 string letralocalizarbarcode = "";
